@@ -3,6 +3,7 @@ using ApiClient;
 using BetterPlayerPrefs;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading.Tasks;

@@ -92,6 +92,7 @@ namespace ApiClient {
 		}
 		
 		public enum Results {
+			Unknown,
 			AuthFail,
 			ReqFail,
 			CodeDontExist,

@@ -188,7 +188,7 @@ namespace BetterPlayerPrefs
         /// <param name="isPrivate">Defines if we want to search in the public prefs or the private ones.</param>
         /// <typeparam name="T">The type of the value.</typeparam>
         /// <returns></returns>
-        public static T Get<T>(string name, T defaultValue, bool isPrivate = false)
+        public static T Get<T>(string name, T defaultValue = default, bool isPrivate = false)
         {
             if (!IsActive) throw new Exception();
 
