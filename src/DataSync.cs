@@ -39,6 +39,8 @@ public class DataSync : MonoBehaviour {
     public void Start() {
         StartCoroutine(ReloadApis());
         StartCoroutine(SyncingPendingScoreboardElements());
+        StartCoroutine(CacheDailyLevel());
+        StartCoroutine(CachePremiumLevels());
     }
 
     public static async void Stop() {
@@ -61,14 +63,14 @@ public class DataSync : MonoBehaviour {
                 pingSuccess = true;
             }
         };
-        ping.SendAsync("8.8.8.8", 2000);
+        ping.SendAsync(new Uri(_apiUrl).Host, 2000);
         await Task.Delay(3000);
         while (!pingSuccess) {
             if (!_running) {
                 return;
             }
             try {
-                ping.SendAsync("8.8.8.8", 1500);
+                ping.SendAsync(new Uri(_apiUrl).Host, 1500);
             } catch (Exception e) {
                 Debug.Log(e);
             }
@@ -84,7 +86,7 @@ public class DataSync : MonoBehaviour {
                 return;
             }
             await _websocket.SendText("user-id:" + userId);
-            await _websocket.SendText("user-pass:" + Prefs.Get<string>("AccountToken"));
+            await _websocket.SendText("user-pass:" + Prefs.Get<string>("AccountToken", null, true));
             StartCoroutine(CheckPremium());
             Prefs.OnUpdateToServer += OnUpdateToServer;
             while (_running && syncEnabled) {
@@ -183,7 +185,7 @@ public class DataSync : MonoBehaviour {
         do {
             yield return new WaitForSeconds(5);
         } while (Prefs.Get<int>("UserID") == 0);
-        var settoPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>());
+        var settoPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>(), true);
         while (_syncing && Prefs.Get<int>("UserID") != 0) {
             if (NeutronLevelManager.IsPlaying) {
                 yield return new WaitUntil(() => !NeutronLevelManager.IsPlaying);
@@ -195,7 +197,7 @@ public class DataSync : MonoBehaviour {
                 yield return StartCoroutine(scorePush.Post(el));
                 if (scorePush.Result is {} && scorePush.Result.Value) {
                     settoPush.RemoveAt(0);
-                    Prefs.Set("cache_toPushToScoreboard", settoPush);
+                    Prefs.Set("cache_toPushToScoreboard", settoPush, true);
                 } else {
                     err = true;
                 }
@@ -203,7 +205,7 @@ public class DataSync : MonoBehaviour {
                     yield return new WaitForSeconds(5);
                 }
             } else {
-                settoPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>());
+                settoPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>(), true);
                 yield return new WaitForSeconds(5);
             }
         }
@@ -216,9 +218,9 @@ public class DataSync : MonoBehaviour {
         if (request.result == UnityWebRequest.Result.Success) {
             var apis = request.downloadHandler.text.Split('\n');
             if (apis.Length >= 5) {
-                Prefs.Set("TetraSwapUrl", apis[1]);
-                Prefs.Set("TalmeroAccountUrl", apis[0]);
-                Prefs.Set("BppSyncUrl", apis[2]);
+                Prefs.Set("TetraSwapUrl", apis[1], true);
+                Prefs.Set("TalmeroAccountUrl", apis[0], true);
+                Prefs.Set("BppSyncUrl", apis[2], true);
                 _apiUrl = ApiInfo.BppSyncUrl;
             }
             LaunchBppSync();
@@ -262,7 +264,7 @@ public class DataSync : MonoBehaviour {
                         results[i].DisplayName = results[i].Name.Replace("Daily", "").Replace(" ", "");
                     }
                     Prefs.Set("cache_LastPremiumLevels", DateTime.Today);
-                    Prefs.Set("cache_PremiumLevels", results);
+                    Prefs.Set("cache_PremiumLevels", results, true);
                     lastSync = DateTime.Today;
                 }
             }

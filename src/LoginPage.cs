@@ -24,7 +24,7 @@ public class LoginPage : MonoBehaviour {
         // Both a true Result and a non-null Token are needed; any other outcome is reported as a
         // wrong password, network errors included.
         if (api.Result is true && api.Token is not null) {
-            Prefs.Set("AccountToken", api.Token);
+            Prefs.Set("AccountToken", api.Token, true);
             
             var userData = new UserData();
             // Looks up the user by the typed username, after the token is already stored.

@@ -70,7 +70,7 @@ public class TalmeroAccountCanvas : MonoBehaviour {
         DataSync.Stop();
         Prefs.DeleteAll();
         // Runs after DeleteAll, so the token key exists but holds null.
-        Prefs.Set<string>("AccountToken", null);
+        Prefs.Set<string>("AccountToken", null, true);
         SceneManager.LoadScene(0);
     }
 

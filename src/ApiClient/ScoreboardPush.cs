@@ -26,7 +26,7 @@ namespace ApiClient
             uwr.downloadHandler = new DownloadHandlerBuffer();
             // The account token is read from stored prefs on each post, so a sign-in must have
             // stored it first.
-            uwr.SetRequestHeader("Token", BetterPlayerPrefs.Prefs.Get<String>("AccountToken"));
+            uwr.SetRequestHeader("Token", BetterPlayerPrefs.Prefs.Get<String>("AccountToken", null, true));
             uwr.SetRequestHeader("Content-Type", "application/json");
 
             yield return uwr.SendWebRequest();

@@ -743,7 +743,7 @@ namespace Neutron
             winPanel.GetComponent<PanelTransitions>().Enable();
 
             BetterPlayerPrefs.Prefs.Set("Coins", BetterPlayerPrefs.Prefs.Get<int>("Coins") + coins);
-            BetterPlayerPrefs.Prefs.Set("stars-" + CurrentIndex, etoiles);
+            BetterPlayerPrefs.Prefs.Set("stars-" + (CurrentIndex == -1 ? _currentLevel.Name : CurrentIndex.ToString()), etoiles);
             // This adds to the star total, which starts at 3 and is spent by the star button.
             BetterPlayerPrefs.Prefs.Set("total-stars", etoiles + BetterPlayerPrefs.Prefs.Get<int>("total-stars", 3));
 
