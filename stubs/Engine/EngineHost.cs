@@ -74,7 +74,8 @@ public static class EngineHost
             Engine.PendingOp = null;
             Engine.Active = new SceneManagement.Scene("", -1);
             Coroutines.Clear();
-            Engine.Context.Clear();
+            Engine.Context.Close();
+            Engine.Context = new EngineContext();
             Input.Reset();
         }
     }
@@ -103,7 +104,7 @@ internal static class Engine
     internal static readonly List<GameObject> All = new();
     internal static readonly List<Object> DestroyQueue = new();
     internal static readonly List<(string name, Action build)> Scenes = new();
-    internal static readonly EngineContext Context = new();
+    internal static EngineContext Context = new();
     internal static bool Building;
     internal static int FrameCount;
     internal static int Pending = -1;
@@ -339,8 +340,13 @@ internal sealed class EngineContext : SynchronizationContext
 {
     private readonly ConcurrentQueue<(SendOrPostCallback callback, object state, ManualResetEventSlim done)> _queue = new();
     internal volatile int Thread = -1;
+    private volatile bool _closed;
 
-    public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue((d, state, null));
+    // Once closed by Reset, what the old objects' async methods post is dropped.
+    public override void Post(SendOrPostCallback d, object state)
+    {
+        if (!_closed) _queue.Enqueue((d, state, null));
+    }
     public override SynchronizationContext CreateCopy() => this;
 
     public override void Send(SendOrPostCallback d, object state)
@@ -350,6 +356,7 @@ internal sealed class EngineContext : SynchronizationContext
             d(state);
             return;
         }
+        if (_closed) return;
         using var done = new ManualResetEventSlim();
         _queue.Enqueue((d, state, done));
         done.Wait();
@@ -366,8 +373,9 @@ internal sealed class EngineContext : SynchronizationContext
         }
     }
 
-    internal void Clear()
+    internal void Close()
     {
+        _closed = true;
         while (_queue.TryDequeue(out var item)) item.done?.Set();
     }
 }
