@@ -212,7 +212,7 @@ public static class Scenes {
 
         var win = Go("WinPanel", canvas, false);
         win.AddComponent<PanelTransitions>();
-        foreach (var n in new[] { "Time", "Moves", "Score", "CoinsText", "BestScore" }) Label(win, n, "", false);
+        foreach (var n in new[] { "Time", "Moves", "Score", "CoinsText", "BestScore" }) Label(win, n, "");
         Img(win, "Star1", Full);
         Img(win, "Star2", Empty);
         Img(win, "Star3", Empty);
@@ -230,6 +230,7 @@ public static class Scenes {
         }
 
         var m = Go("NeutronLevelManager").AddComponent<NeutronLevelManager>();
+        m.transform.position = new Vector3(0, 0, -2); // where the camera looks at the first layer from
         m.casePrefab = Prefab(box);
         m.cam = cam;
         m.secondCam = cam2;
@@ -299,7 +300,7 @@ public static class Scenes {
         acc.avatar = Img(canvas, "Avatar");
         acc.giftField = TmpField(canvas, "GiftCode");
         acc.giftButton = Btn(canvas, "UseGiftCard", "Use gift card");
-        acc.errorText = Label(canvas, "ErrorText", "", false);
+        acc.errorText = Label(canvas, "ErrorText", "");
         acc.premiumButton = Btn(canvas, "Premium", "Enable premium", acc.Premium);
         Btn(canvas, "Disconnect", "Disconnect", acc.Disconnect);
         Btn(canvas, "ManageAccount", "Manage account", acc.ManageAccount);
@@ -425,7 +426,7 @@ public static class Scenes {
             s.AddComponent<Image>();
             s.AddComponent<Button>();
             setup(s.AddComponent<T>());
-            Label(s, "Text", "", false);
+            Label(s, "Text", "");
             Go("Skinimage", s).AddComponent<Image>().gameObject.AddComponent<Button>();
             result[i] = s;
         }
