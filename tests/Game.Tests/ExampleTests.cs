@@ -205,6 +205,30 @@ public class ExampleTests {
         Assert.Equal((Gray.x, Gray.y), (Camera.main.transform.position.x, Camera.main.transform.position.y));
     }
 
+    [Fact]
+    public void Level_GrayTrackingZoomsOutAndStarsFreeAnyChip() {
+        StartLevel(8);
+        Assert.Equal(Gray.y, Camera.main.transform.position.y);
+        var size = Camera.main.orthographicSize;
+        Click("Canvas/Zoom");
+        EngineHost.RunFor(0.5f);
+        Assert.True(Camera.main.orthographicSize > size);
+        Click("Canvas/Zoom");
+        EngineHost.RunFor(0.5f);
+        Assert.Equal(size, Camera.main.orthographicSize, 1);
+
+        Click("Canvas/StarButton");
+        EngineHost.RunFor(0.5f);
+        Assert.Equal(3, NeutronChip.MovesWithStars);
+        Assert.Equal(2, Prefs.Get<int>("total-stars"));
+        var far = Object.FindObjectsOfType<NeutronChip>().First(c => (c.transform.position - Gray).sqrMagnitude > 20001f);
+        var gray = Gray;
+        Tap(far.transform.position);
+        EngineHost.RunUntil(() => !NeutronChip.IsAnimating, 5);
+        Assert.Equal(gray, far.transform.position);
+        Assert.Equal(2, NeutronChip.MovesWithStars);
+    }
+
     // ---- the shop ----
 
     private static GameObject PriceSlot(string carousel) =>
@@ -224,6 +248,17 @@ public class ExampleTests {
         Assert.Equal(0, Prefs.Get<int>("Coins"));
         Assert.Equal("O", Tmp("Canvas/Coins/Text"));
         Assert.False(Find("Canvas/NotEnoughCoins").activeSelf);
+    }
+
+    [Fact]
+    public void Customize_ArrowTurnsTheCarousel() {
+        Load("Customize");
+        Click("Canvas/Skins/RightArrow");
+        EngineHost.RunFor(0.6f);
+        Assert.False(Find("Canvas/Skins/Left").activeSelf);
+        Assert.True(Find("Canvas/Skins/Sec").activeSelf);
+        Assert.Same(TextureCache.Current.skins[0]['r'], ImageSprite("Canvas/Skins/Sec/Skinimage"));
+        Assert.True(Find("Canvas/Skins/Right").transform.localScale.x > Find("Canvas/Skins/Main").transform.localScale.x);
     }
 
     [Fact]
@@ -248,6 +283,22 @@ public class ExampleTests {
         Assert.NotEqual("Settings", title);
         Assert.Equal(Translator.Current.Translate("Settings"), title);
         Assert.Equal(Resources.Load<Sprite>("Stars/full").name, ImageSprite("Canvas/Languages/French").name);
+        Load("Customize");
+        Assert.Equal("Activé", Find("Canvas/Skins/Main").transform.Find2("Text"));
+    }
+
+    [Fact]
+    public void Settings_ApiAddressesSavedAndBlankIgnored() {
+        Load("Settings");
+        Assert.Equal(ApiClient.ApiInfo.TetraSwapUrl, Find("Canvas/TetraSwapApiUrl").GetComponent<InputField>().text);
+        Find("Canvas/AccountApiUrl").GetComponent<InputField>().text = "http://127.0.0.1:7001";
+        Find("Canvas/TetraSwapApiUrl").GetComponent<InputField>().text = "http://127.0.0.1:7002";
+        Find("Canvas/BppSyncWsUrl").GetComponent<InputField>().text = "";
+        Click("Canvas/ChangeAccountApi");
+        Click("Canvas/ChangeTetraSwapApi");
+        Click("Canvas/ChangeBppSyncWs");
+        Assert.Equal(("http://127.0.0.1:7001", "http://127.0.0.1:7002"), (ApiClient.ApiInfo.TalmeroAccountUrl, ApiClient.ApiInfo.TetraSwapUrl));
+        Assert.Equal("ws://node1.service.example:22001", ApiClient.ApiInfo.BppSyncUrl);
     }
 
     [Fact]
@@ -256,6 +307,8 @@ public class ExampleTests {
         Assert.False(Find("Canvas/DevMenu").activeSelf);
         for (var i = 0; i < 15; i++) Click("Canvas/DevModeEnableButton");
         Assert.True(Prefs.Get("DevMode", false, true));
+        var sound = Find("Canvas/DevModeEnableButton").GetComponent<AudioSource>();
+        Assert.True(sound.isPlaying && sound.clip == TextureCache.Current.musics[5]);
         Load("Mainmenu");
         Click("Canvas/DevMenu");
         Assert.Equal("DevMenu", Active);

@@ -37,6 +37,7 @@ namespace Game.Tests
             PointHostsAt(9);
             foreach (var (type, field) in new[] { (typeof(DataSync), "_started"), (typeof(AutoUpdate), "_checked"), (typeof(Instantinater), "_isLoaded") })
                 type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
+            typeof(Prefs).GetField(nameof(Prefs.OnUpdateToServer), BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
             AdManager.Current = null;
             Translator.Reload();
             NeutronLevelButton.CurrentPage = 0;

@@ -55,7 +55,12 @@ namespace Game.Tests
             Assert.Null(Prefs.Get<string>("AccountToken"));
             Assert.True(Prefs.Has<bool>("Premium"));
             Assert.False(Prefs.Get<bool>("Premium"));
-            Until(() => Tmp("Canvas/Pseudo") == pseudo);
+            Until(() => Tmp("Canvas/Pseudo") == pseudo && Find("Canvas/Avatar").GetComponent<UnityEngine.UI.Image>().sprite != null);
+            Click("Canvas/ManageAccount");
+            Assert.Equal("https://my.talmero.xyz", Application.LastOpenedUrl);
+            Click("Canvas/Disconnect");
+            Assert.Equal("Mainmenu", Active);
+            Assert.Equal((0, null), (Prefs.Get<int>("UserID"), Prefs.Get<string>("AccountToken", null, true)));
 
             Load("Login");
             Type("Canvas/Username", pseudo);
@@ -108,6 +113,8 @@ namespace Game.Tests
             Click("Canvas/EnableCode");
             Until(() => Find("Canvas/IncorrectCode").activeSelf);
             Assert.False(Prefs.Get<bool>("Premium"));
+            Click("Canvas/GetCode");
+            Assert.Equal("https://talmero.xyz/tetraswap", Application.LastOpenedUrl);
 
             var code = Guid.NewGuid().ToString("N");
             _server.Store.AddPremiumCode(code);
@@ -118,6 +125,8 @@ namespace Game.Tests
 
             Until(() => Prefs.Get("cache_PremiumLevels", Array.Empty<NeutronLevel>(), true).Length == 3);
             Assert.Equal("Premium1", Prefs.Get("cache_PremiumLevels", Array.Empty<NeutronLevel>(), true)[0].DisplayName);
+            Load("TalmeroAccount");
+            Assert.False(Find("Canvas/Premium").activeSelf);
         }
 
         private static string Receive(ClientWebSocket socket)
