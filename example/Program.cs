@@ -125,7 +125,7 @@ public static class Program {
     }
 
     /// <summary>
-    /// Names from a root down, as EngineHost.Find; "Name#2" is the third of the siblings with that name,
+    /// Names from a root down; "Name#2" is the third of the siblings with that name,
     /// as show writes them.
     /// </summary>
     public static GameObject Find(string path) {

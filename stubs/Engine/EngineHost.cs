@@ -88,15 +88,6 @@ public static class EngineHost
     }
 
     public static List<GameObject> Roots() => Engine.SceneObjects().Where(g => g.transform.parent is null).ToList();
-
-    public static GameObject Find(string path)
-    {
-        var names = path.Split('/');
-        return Roots().Where(r => r.name == names[0]).Select(r => FindDown(r.transform, names, 1)).FirstOrDefault(t => t is not null)?.gameObject;
-    }
-
-    private static Transform FindDown(Transform t, string[] names, int i) => i == names.Length ? t
-        : t.children.Where(c => c.name == names[i]).Select(c => FindDown(c, names, i + 1)).FirstOrDefault(f => f is not null);
 }
 
 internal static class Engine

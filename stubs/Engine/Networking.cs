@@ -25,13 +25,12 @@ public class MultipartFormDataSection : IMultipartFormSection
 
 public class UploadHandler
 {
-    internal byte[] payload;
-    internal byte[] data => payload;
+    internal byte[] data;
 }
 
 public class UploadHandlerRaw : UploadHandler
 {
-    public UploadHandlerRaw(byte[] data) => payload = data;
+    public UploadHandlerRaw(byte[] data) => this.data = data;
 }
 
 public class DownloadHandler

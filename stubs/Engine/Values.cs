@@ -72,8 +72,6 @@ public struct Color
     public static Color white => new(1, 1, 1, 1);
     public static Color red => new(1, 0, 0, 1);
     public static Color gray => new(0.5f, 0.5f, 0.5f, 1);
-    public static Color black => new(0, 0, 0, 1);
-    public static Color clear => new(0, 0, 0, 0);
 
     public static bool operator ==(Color x, Color y) => x.Equals(y);
     public static bool operator !=(Color x, Color y) => !x.Equals(y);

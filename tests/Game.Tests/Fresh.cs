@@ -73,7 +73,7 @@ namespace Game.Tests
         }
 
         public static string Active => SceneManager.GetActiveScene().name;
-        public static GameObject Find(string path) => EngineHost.Find(path);
+        public static GameObject Find(string path) => Example.Program.Find(path);
         public static string Tmp(string path) => Find(path).GetComponent<TMP_Text>().text;
 
         public static void Click(string path)
