@@ -2,7 +2,6 @@
 // fixed hosts (/version.php, /api/apis.txt, /api/corruptionReport.php), all on one port of 127.0.0.1.
 // Every reply is derived from what the client code (src/ApiClient, DataSync, AutoUpdate, Danger) sends and parses.
 using System.Globalization;
-using System.IO.Compression;
 using System.Net;
 using System.Net.WebSockets;
 using System.Runtime.InteropServices;
@@ -124,7 +123,7 @@ public sealed class StandinServer
         app.MapGet("/api/1.1/getuserdata/{pseudo}", (string pseudo) =>
             Store.FindUser(pseudo) is { } u ? Json(new { u.ID, u.Pseudo, u.Email, u.Password, u.RegisterDate }) : Text("User not found", 404));
         app.MapPost("/api/1.1/connectgame", (HttpContext c) => Text(Caller(c) == null ? AuthFailed : "Successfully inserted !"));
-        var avatar = BlankPng(32);
+        var avatar = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "avatar.png")); // blank placeholder art
         app.MapGet("/api/1.3/getrawuseravatar/{id:int}", (int id) =>
             Store.FindUser(id) != null ? Results.Bytes(avatar, "image/png") : Text("User not found", 404));
 
@@ -247,27 +246,5 @@ public sealed class StandinServer
             ms.Write(buf, 0, r.Count);
             if (r.EndOfMessage) return Encoding.UTF8.GetString(ms.ToArray());
         }
-    }
-
-    /// <summary>A plain light-grey square PNG (8-bit RGB), built here so no asset is needed.</summary>
-    static byte[] BlankPng(int n)
-    {
-        var raw = new byte[n * (1 + 3 * n)]; // per row: filter byte 0, then n grey pixels
-        for (int y = 0; y < n; y++) Array.Fill(raw, (byte)0xC8, y * (1 + 3 * n) + 1, 3 * n);
-        using var z = new MemoryStream();
-        using (var zs = new ZLibStream(z, CompressionLevel.Optimal, true)) zs.Write(raw);
-        var png = new List<byte> { 137, 80, 78, 71, 13, 10, 26, 10 };
-        static byte[] Be(uint v) => [(byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v];
-        void Chunk(string type, byte[] data)
-        {
-            byte[] td = [.. Encoding.ASCII.GetBytes(type), .. data];
-            uint crc = ~0u;
-            foreach (var b in td) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (0 - (crc & 1))); }
-            png.AddRange([.. Be((uint)data.Length), .. td, .. Be(~crc)]);
-        }
-        Chunk("IHDR", [.. Be((uint)n), .. Be((uint)n), 8, 2, 0, 0, 0]);
-        Chunk("IDAT", z.ToArray());
-        Chunk("IEND", []);
-        return png.ToArray();
     }
 }
