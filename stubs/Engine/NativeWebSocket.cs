@@ -23,8 +23,6 @@ public enum WebSocketCloseCode
     MandatoryExtension = 1010, ServerError = 1011, TlsHandshakeFailure = 1015
 }
 
-public enum WebSocketState { Connecting, Open, Closing, Closed }
-
 public class WebSocket
 {
     private readonly Uri _uri;
@@ -38,14 +36,6 @@ public class WebSocket
     public event WebSocketMessageEventHandler OnMessage;
     public event WebSocketErrorEventHandler OnError;
     public event WebSocketCloseEventHandler OnClose;
-
-    public WebSocketState State => _socket?.State switch
-    {
-        Net.Connecting => WebSocketState.Connecting,
-        Net.Open => WebSocketState.Open,
-        Net.CloseSent or Net.CloseReceived => WebSocketState.Closing,
-        _ => WebSocketState.Closed
-    };
 
     // Connects, raises OnOpen, then receives until the socket closes (OnClose); a failed connection raises OnError.
     // Awaits keep the caller's context, so under the engine the events come on the frame loop's thread.
