@@ -34,6 +34,7 @@ public class EnablePremiumCanvas : MonoBehaviour {
             // If the sync fails, the stored Premium flag stays unchanged, yet scene 0 still loads.
             if (premiumSync.Success) {
                 Prefs.Set("Premium", premiumSync.Result);
+                Prefs.UpdateServer();
             }
             SceneManager.LoadScene(0);
         } else if (premiumEnable.Status == PremiumEnabler.Results.CodeDontExist) {

@@ -107,7 +107,9 @@ namespace Game.Tests
         [Fact]
         public void PremiumCodeEnablesPremiumAndItsLevels()
         {
-            SignIn(NewPseudo());
+            var id = SignIn(NewPseudo());
+            Load("Mainmenu");
+            Until(() => _server.Store.GetPrefs(id) != null);
             Load("EnablePremium");
             Type("Canvas/Code", "NOT-A-CODE");
             Click("Canvas/EnableCode");
@@ -122,6 +124,7 @@ namespace Game.Tests
             Click("Canvas/EnableCode");
             Until(() => Active == "Mainmenu");
             Assert.True(Prefs.Get<bool>("Premium"));
+            Until(() => _server.Store.GetPrefs(id).Contains("{\"Name\":\"Premium\",\"Value\":true}"));
 
             Until(() => Prefs.Get("cache_PremiumLevels", Array.Empty<NeutronLevel>(), true).Length == 3);
             Assert.Equal("Premium1", Prefs.Get("cache_PremiumLevels", Array.Empty<NeutronLevel>(), true)[0].DisplayName);
