@@ -7,6 +7,10 @@ using UnityEngine.UI;
 /// Spends one star for three free moves, which may take any chip.
 /// </summary>
 public class StarButton : MonoBehaviour {
+    private void Awake() {
+        NeutronChip.MovesWithStars = 0;
+    }
+
     private void Start() {
         GetComponent<Button>().onClick.AddListener(() => {
             var stars = Prefs.Get("total-stars", 3);

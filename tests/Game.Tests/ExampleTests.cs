@@ -227,6 +227,9 @@ public class ExampleTests {
         EngineHost.RunUntil(() => !NeutronChip.IsAnimating, 5);
         Assert.Equal(gray, far.transform.position);
         Assert.Equal(2, NeutronChip.MovesWithStars);
+
+        StartLevel(5);
+        Assert.Equal(0, NeutronChip.MovesWithStars);
     }
 
     // ---- the shop ----
