@@ -16,6 +16,8 @@ namespace DiscordPresence
         public static string State { get; private set; }
         public static long StartTimestamp { get; private set; }
 
+        private void Awake() => DontDestroyOnLoad(gameObject);
+
         public static void UpdatePresence(string details, string state, long start)
         {
             Details = details;

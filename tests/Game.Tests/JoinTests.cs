@@ -32,6 +32,7 @@ namespace Game.Tests
         public void DailyLevelButtonPlaysTheCachedDailyLevel()
         {
             Load("Mainmenu");
+            var presence = UnityEngine.Object.FindObjectsOfType<DiscordPresence.PresenceManager>()[0];
             Click("Canvas/DailyLevel");
             Assert.Equal("Mainmenu", Active);
 
@@ -45,6 +46,7 @@ namespace Game.Tests
             Assert.Equal("NeutronLevel", Active);
             Assert.Equal("Daily", Tmp("Canvas/LevelText"));
             Assert.Equal(-1, NeutronLevelManager.CurrentIndex);
+            Assert.True(presence != null);
             Assert.Equal("Daily | Playing Daily level ", $"{DiscordPresence.PresenceManager.Details} | {DiscordPresence.PresenceManager.State}");
         }
 
