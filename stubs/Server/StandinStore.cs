@@ -51,7 +51,7 @@ public sealed class StandinStore
     {
         lock (_gate)
         {
-            var u = _users.FirstOrDefault(u => (Eq(u.Pseudo, login) || Eq(u.Email, login)) && u.Password == passwordHash);
+            var u = _users.FirstOrDefault(u => Eq(u.Pseudo, login) && u.Password == passwordHash);
             return u == null ? null : NewToken(u.ID);
         }
     }
