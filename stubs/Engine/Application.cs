@@ -22,15 +22,14 @@ public static class Application
     public static string unityVersion => "stand-in";
     public static string LastOpenedUrl { get; private set; }
 
-    // The entry assembly's version, without build metadata and without "Beta"/"Candidate".
+    // The entry assembly's version as it is built, without build metadata.
     public static string version
     {
         get
         {
             var v = Entry?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
                     ?? Entry?.GetName().Version?.ToString() ?? "1.0.0";
-            if (v.IndexOf('+') is var plus and >= 0) v = v[..plus];
-            return v.Replace("Beta", "").Replace("Candidate", "").TrimEnd('-', '.', ' ');
+            return v.IndexOf('+') is var plus and >= 0 ? v[..plus] : v;
         }
     }
 
