@@ -80,6 +80,11 @@ public static class Program {
                     EngineHost.Frame();
                     Input.SetKey(key, false);
                     break;
+                case "scroll":
+                    Input.SetAxis("Mouse ScrollWheel", float.Parse(arg, CultureInfo.InvariantCulture));
+                    EngineHost.Frame();
+                    Input.SetAxis("Mouse ScrollWheel", 0f);
+                    break;
                 case "hold":
                     foreach (var k in command.Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1)) {
                         Held.Add(Key(k));
@@ -109,7 +114,7 @@ public static class Program {
                     Show();
                     break;
                 default:
-                    Console.WriteLine("commands: scene NAME, click PATH, type PATH TEXT, key KEY, hold KEY..., release, tap PATH, wait SECONDS, show");
+                    Console.WriteLine("commands: scene NAME, click PATH, type PATH TEXT, key KEY, scroll AMOUNT, hold KEY..., release, tap PATH, wait SECONDS, show");
                     break;
             }
         } catch (Exception e) {
@@ -172,6 +177,7 @@ public static class Program {
         if (go.TryGetComponent(out TMP_Text tmp)) sb.Append($" \"{Esc(tmp.text)}\"").Append(Col(tmp.color));
         if (go.TryGetComponent(out Text text)) sb.Append($" \"{Esc(text.text)}\"").Append(Col(text.color));
         if (go.TryGetComponent(out Image image)) sb.Append(SpriteName(image.sprite)).Append(Col(image.color));
+        if (go.TryGetComponent(out TetraSwapMaterialLogo _)) sb.Append($" _HSLAAdjust={image.material.GetVector(Shader.PropertyToID("_HSLAAdjust")).x:0.###}");
         if (go.TryGetComponent(out SpriteRenderer sr)) {
             var p = go.transform.position;
             sb.Append(SpriteName(sr.sprite)).Append(Col(sr.color)).Append($" at ({p.x:0.#}, {p.y:0.#}, {p.z:0.#})");

@@ -7,6 +7,7 @@ using Obvitor;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Example;
@@ -116,8 +117,10 @@ public static class Scenes {
         var bg = Go("BackgroundImage", canvas);
         bg.AddComponent<BackgroundImage>().background = bg.AddComponent<Image>();
         var logo = Go("TetraSwapMaterialLogo", canvas);
-        logo.AddComponent<Image>();
+        var logoImage = logo.AddComponent<Image>();
+        logoImage.material = new Material(logoImage.material);
         logo.AddComponent<TetraSwapMaterialLogo>();
+        logo.AddComponent<LogoClip>();
         Btn(canvas, "EasterEgg", null).gameObject.AddComponent<EasterEgg>();
         Coins(canvas);
 
@@ -125,6 +128,10 @@ public static class Scenes {
         Btn(canvas, "PremiumLevels", "Premium levels").gameObject.AddComponent<PlayButton>().mode =
             NeutronFlecheMap.LevelsMode.PremiumDaily;
         Btn(canvas, "DailyLevel", "Daily level").gameObject.AddComponent<PlayButton>().dailyLevel = true;
+        Btn(canvas, "Customize", "Customize", () => SceneManager.LoadScene("Customize"));
+        Btn(canvas, "Login", "Login", () => SceneManager.LoadScene("Login"));
+        Btn(canvas, "Account", "Account", () => SceneManager.LoadScene(7));
+        Btn(canvas, "Scoreboard", "Scoreboard", () => SceneManager.LoadScene("Scoreboard"));
 
         var devMenu = Btn(canvas, "DevMenu", "Developer menu");
         Go("MainMenuDevMode", canvas).AddComponent<MainMenuDevMode>().button = devMenu;
@@ -442,4 +449,9 @@ public static class Scenes {
         board.userScores = Label(canvas, "UserScores", "", false);
         Back(0);
     }
+}
+
+/// <summary>The logo's animation clip: drives TetraSwapMaterialLogo.x, a loop of ten seconds.</summary>
+public class LogoClip : MonoBehaviour {
+    private void Update() => GetComponent<TetraSwapMaterialLogo>().x = Time.time / 10f % 1f;
 }

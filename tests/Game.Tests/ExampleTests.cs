@@ -366,6 +366,18 @@ public class ExampleTests {
     // ---- main menu and errors ----
 
     [Fact]
+    public void Mainmenu_BackgroundFollowsThePrefAndTheLogoAnimates() {
+        Prefs.Set("ActualBackground", 1);
+        Load("Mainmenu");
+        Assert.Same(TextureCache.Current.backgrounds[1], ImageSprite("Canvas/BackgroundImage"));
+        var material = Find("Canvas/TetraSwapMaterialLogo").GetComponent<Image>().material;
+        var hsla = Shader.PropertyToID("_HSLAAdjust");
+        var before = material.GetVector(hsla);
+        EngineHost.RunFor(0.2f);
+        Assert.NotEqual(before, material.GetVector(hsla));
+    }
+
+    [Fact]
     public void EasterEgg_ThirdPressPlaysLevelX() {
         Load("Mainmenu");
         Click("Canvas/EasterEgg");
