@@ -33,15 +33,14 @@ namespace Neutron
                     if ((gameObject.transform.position - position).x is > -45f and < 45f
                         && (gameObject.transform.position - position).y is > -45f and < 45f)
                     {
-                        // Moves goes up once for each entry in GrayChips, not once per tap.
                         for (var i = 0; i < NeutronLevelManager.GrayChips.Count; i++)
                         {
                             if (NeutronLevelManager.GrayChips[i].Equals(gameObject))
                             {
                                 NeutronLevelManager.GrayToTrack = i;
                             }
-                            NeutronLevelManager.Moves++;
                         }
+                        NeutronLevelManager.Moves++;
                     }
                 }
             }

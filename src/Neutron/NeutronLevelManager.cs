@@ -161,7 +161,7 @@ namespace Neutron
             {
                 cam.orthographicSize = 500f;
                 blindnessObjects.SetActive(true);
-                Destroy(starButton);
+                Destroy(starButton.gameObject);
                 Destroy(zoomButton.gameObject);
             }
             else if (_currentLevel.GrayTracking)
@@ -286,6 +286,9 @@ namespace Neutron
                         for (var y = 0; y < _jetons[0][0].Length; y++)
                             if (maps[z][x][y] != 0 && _jetons[z][x][y].TryGetComponent<NeutronChip>(out _))
                                 liste.Add(_jetons[z][x][y]);
+                // With fewer than two colors no pair can land mismatched, so the board starts solved.
+                if (liste.Select(o => o.GetComponent<NeutronChip>().colorToTrack).Distinct().Count() < 2)
+                    reroll = false;
                 // Tokens are swapped in random disjoint pairs, so with an odd count one token
                 // stays put. The isCorrect flags assume each token of a pair lands on the other's
                 // cell, whose color is the other's color.
@@ -304,7 +307,7 @@ namespace Neutron
                         jeton2.isCorrect = jeton1.colorToTrack == jeton2.colorToTrack;
                         jeton1.isCorrect = jeton2.isCorrect;
                         // The board is reshuffled until at least one pair lands mismatched, so it
-                        // never starts already solved. With a single color this loop never ends.
+                        // never starts already solved, unless it holds a single color.
                         if (!jeton1.isCorrect)
                             reroll = false;
                     }
@@ -436,7 +439,8 @@ namespace Neutron
                         if (y != null && y.transform.position.Equals(new Vector3(grayPos.x, grayPos.y, grayPos.z - 100)))
                         {
                             (y.transform.position, GrayChips[GrayToTrack].transform.position) = (GrayChips[GrayToTrack].transform.position, y.transform.position);
-                            y.GetComponent<NeutronChip>().DetectVictory();
+                            if (y.TryGetComponent<NeutronChip>(out var jeton))
+                                jeton.DetectVictory();
                         }
         }
 
@@ -451,7 +455,8 @@ namespace Neutron
                         if (y != null && y.transform.position.Equals(new Vector3(grayPos.x, grayPos.y, grayPos.z + 100)))
                         {
                             (y.transform.position, GrayChips[GrayToTrack].transform.position) = (GrayChips[GrayToTrack].transform.position, y.transform.position);
-                            y.GetComponent<NeutronChip>().DetectVictory();
+                            if (y.TryGetComponent<NeutronChip>(out var jeton))
+                                jeton.DetectVictory();
                         }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using BetterPlayerPrefs;
 using DranoNex;
 using Example;
@@ -176,7 +177,7 @@ public class ExampleTests {
         Click("Canvas/SwitchGray");
         Assert.Equal((0, 2), (NeutronLevelManager.GrayToTrack, NeutronLevelManager.Moves));
         Tap(NeutronLevelManager.GrayChips[1].transform.position);
-        Assert.Equal(1, NeutronLevelManager.GrayToTrack);
+        Assert.Equal((1, 3), (NeutronLevelManager.GrayToTrack, NeutronLevelManager.Moves));
         Assert.True(NeutronLevelManager.GrayChips[1].transform.GetChild(0).gameObject.activeSelf);
         Assert.False(NeutronLevelManager.GrayChips[0].transform.GetChild(0).gameObject.activeSelf);
     }
@@ -200,7 +201,7 @@ public class ExampleTests {
         StartLevel(5);
         Assert.True(Find("Canvas/Blindness").activeSelf);
         Assert.Null(Find("Canvas/Zoom"));
-        Assert.Null(Find("Canvas/StarButton").GetComponent<StarButton>());
+        Assert.Null(Find("Canvas/StarButton"));
         Assert.Equal(500f, Camera.main.orthographicSize);
         Assert.Equal((Gray.x, Gray.y), (Camera.main.transform.position.x, Camera.main.transform.position.y));
     }
@@ -330,6 +331,13 @@ public class ExampleTests {
         Assert.True(Timer.IsCounting);
         AssertWon(Play(false), -1);
         Assert.Equal(0, Prefs.Get<int>("Coins"));
+
+        // A board of one colour has no wrong place to shuffle its chips to: it opens won.
+        Load("CustomNeutronLevel");
+        Find("Canvas/Json").GetComponent<InputField>().text = Resources.Load<TextAsset>("NeutronData/Level1").text.Replace("2]", "1]").Replace("[2", "[1");
+        Assert.True(Task.Run(() => Click("Canvas/Load")).Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal("NeutronLevel", Active);
+        Assert.True(Find("Canvas/WinPanel").activeSelf);
     }
 
     [Fact]
