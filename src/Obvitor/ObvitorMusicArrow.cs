@@ -49,15 +49,11 @@ namespace Obvitor
             _main = main;
             _right = right;
             _sec = sec;
-            // Slots are loaded from _currentID before it is read from prefs below, so on the first
-            // Start they show the ids around 0, not the saved track.
+            // The slots open around the saved choice.
+            _currentID = Prefs.Get<int>("ActualMusic");
             _main.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID), this);
             _left.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID - 1), this);
             _right.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID + 1), this);
-            
-            // Read after the slots are filled, so it only affects the next move and the next
-            // Start.
-            _currentID = Prefs.Get<int>("ActualMusic");
 
             GetComponent<Button>().onClick.AddListener(
                 () =>

@@ -45,15 +45,11 @@ namespace Obvitor
             _main = main;
             _right = right;
             _sec = sec;
-            // Filled from _currentID before the saved skin is read below, so the first view starts
-            // around id 0.
+            // The slots open around the saved choice.
+            _currentID = Prefs.Get<int>("ActualSkin");
             _main.GetComponent<ObvitorSkinElement>().Reload(ToSkinID(_currentID), this);
             _left.GetComponent<ObvitorSkinElement>().Reload(ToSkinID(_currentID - 1), this);
             _right.GetComponent<ObvitorSkinElement>().Reload(ToSkinID(_currentID + 1), this);
-            
-            // Applied after the slots are loaded, so it only takes effect from the next move or
-            // the next Start.
-            _currentID = Prefs.Get<int>("ActualSkin");
 
             GetComponent<Button>().onClick.AddListener(
                 () =>
