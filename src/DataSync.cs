@@ -54,7 +54,7 @@ public class DataSync : MonoBehaviour {
 
     private async void LaunchBppSync() {
         var pingSuccess = false;
-        var ping = new Ping();
+        using var ping = new System.Net.NetworkInformation.Ping();
         ping.PingCompleted += (sender, args) => {
             if (sender == null || args.Reply == null) {
                 return;
@@ -98,6 +98,9 @@ public class DataSync : MonoBehaviour {
         };
         _websocket.OnError += async e => {
             Debug.Log("Error! " + e);
+            if (!syncEnabled) {
+                return;
+            }
             syncEnabled = false;
             Prefs.OnUpdateToServer -= OnUpdateToServer;
             if (!_running) {
@@ -109,6 +112,9 @@ public class DataSync : MonoBehaviour {
         };
         _websocket.OnClose += async e => {
             Debug.Log("Connection closed! " + e);
+            if (!syncEnabled) {
+                return;
+            }
             syncEnabled = false;
             Prefs.OnUpdateToServer -= OnUpdateToServer;
             if (!_running) {
@@ -126,15 +132,15 @@ public class DataSync : MonoBehaviour {
                 await _websocket.SendText("init:" + data);
             } else if (message.StartsWith("first:")) {
                 var data = message[6..];
-                if (data.Length - Prefs.GetAllAsJson().Length > 10 || Prefs.Get<string>("LastSync", Prefs.GetAllAsJson()) == Prefs.GetAllAsJson()) {
+                if (data.Length - Prefs.GetAllAsJson().Length > 10 || Prefs.Get<string>("LastSync", Prefs.GetAllAsJson(), true) == Prefs.GetAllAsJson()) {
                     Prefs.SetAllFromJson(data);
-                    Prefs.Set("LastSync", Prefs.GetAllAsJson());
+                    Prefs.Set("LastSync", Prefs.GetAllAsJson(), true);
                     if (Coins.Current != null) {
                         Coins.Current.Reload();
                     }
                 } else {
                     await _websocket.SendText("update:" + Prefs.GetAllAsJson());
-                    Prefs.Set("LastSync", Prefs.GetAllAsJson());
+                    Prefs.Set("LastSync", Prefs.GetAllAsJson(), true);
                     if (Coins.Current != null) {
                         Coins.Current.Reload();
                     }
@@ -143,7 +149,7 @@ public class DataSync : MonoBehaviour {
             else if (message.StartsWith("update:")) {
                 var data = message[7..];
                 Prefs.SetAllFromJson(data);
-                Prefs.Set("LastSync", Prefs.GetAllAsJson());
+                Prefs.Set("LastSync", Prefs.GetAllAsJson(), true);
                 if (Coins.Current != null) {
                     Coins.Current.Reload();
                 }
@@ -154,7 +160,7 @@ public class DataSync : MonoBehaviour {
 
     private async void OnUpdateToServer(object sender, string e) {
         await _websocket.SendText("update:" + e);
-        Prefs.Set("LastSync", e);
+        Prefs.Set("LastSync", e, true);
         if (Coins.Current != null) {
             Coins.Current.Reload();
         }
@@ -213,7 +219,7 @@ public class DataSync : MonoBehaviour {
     }
 
     private IEnumerator ReloadApis() {
-        var request = UnityWebRequest.Get("https://talmero.xyz/api/apis.txt");
+        using var request = UnityWebRequest.Get("https://talmero.xyz/api/apis.txt");
         yield return request.SendWebRequest();
         if (request.result == UnityWebRequest.Result.Success) {
             var apis = request.downloadHandler.text.Split('\n');

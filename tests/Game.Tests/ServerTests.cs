@@ -179,6 +179,11 @@ namespace Game.Tests
             Send(other, "update:" + Prefs.GetAllAsJson().Replace("4321", "777"));
             Until(() => Prefs.Get<int>("Coins") == 777);
 
+            // Changed elsewhere while this game was away: unchanged here since, it takes them when it connects again.
+            _server.Store.SetPrefs(id, Prefs.GetAllAsJson().Replace("{\"Name\":\"Coins\",\"Value\":777}", "{\"Name\":\"Coins\",\"Value\":555}"));
+            DataSync.Stop();
+            Until(() => Prefs.Get<int>("Coins") == 555);
+
             Load("Scoreboard");
             Until(() => Tmp("Canvas/LevelScores").Contains(pseudo + " : ") && Tmp("Canvas/UserScores").StartsWith("Level 1 : "));
         }
