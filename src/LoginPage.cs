@@ -9,13 +9,17 @@ public class LoginPage : MonoBehaviour {
     public TMP_InputField username;
     public TMP_InputField password;
     public GameObject falsePasswordText;
+    private Coroutine _auth;
 
     public void LoadRegisterScene() {
         SceneManager.LoadScene("Register");
     }
 
     public void Login() {
-        StartCoroutine(Auth());
+        if (_auth != null) {
+            return;
+        }
+        _auth = StartCoroutine(Auth());
     }
 
     private IEnumerator Auth() {
@@ -57,12 +61,12 @@ public class LoginPage : MonoBehaviour {
             }
         } else {
             falsePasswordText.SetActive(true);
+            _auth = null;
         }
     }
 
     private void Update() {
-        // Return starts a new Auth coroutine on each press, so repeated presses can run several
-        // logins at once.
+        // Return does nothing while a login is running.
         if (Input.GetKeyDown(KeyCode.Return)) {
             Login();
         }

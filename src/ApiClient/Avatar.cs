@@ -33,7 +33,7 @@ namespace ApiClient
 
                     var sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100.0f);
                     Result = sprite;
-                    Cache.Add(userId, sprite);
+                    Cache[userId] = sprite;
                     break;
             }
 

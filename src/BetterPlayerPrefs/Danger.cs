@@ -52,7 +52,7 @@ namespace BetterPlayerPrefs
 
             List<IMultipartFormSection> formData = new() {new MultipartFormDataSection("Content", data)};
 
-            var www = UnityWebRequest.Post("https://reports.example/api/corruptionReport.php", formData);
+            using var www = UnityWebRequest.Post("https://reports.example/api/corruptionReport.php", formData);
             yield return www.SendWebRequest();
 
             Debug.Log(www.result != UnityWebRequest.Result.Success ? www.error : "Form upload complete!");

@@ -22,8 +22,8 @@ namespace DevMode
                 _clicks = 0;
                 Prefs.Set("DevMode", !Prefs.Get("DevMode", false, true), true);
 
-                // Each toggle adds another AudioSource to this object.
-                var audio = gameObject.AddComponent<AudioSource>();
+                if (!TryGetComponent<AudioSource>(out var audio))
+                    audio = gameObject.AddComponent<AudioSource>();
                 audio.clip = Resources.Load<AudioClip>("Musics/5");
                 audio.Play();
             });

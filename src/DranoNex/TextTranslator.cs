@@ -23,7 +23,7 @@ namespace DranoNex
 
                 if (t.alignment != TextAnchor.MiddleCenter && tr.Language == "arabic")
                 {
-                    t.alignment = TextAnchor.MiddleLeft;
+                    t.alignment = TextAnchor.MiddleRight;
                 }
             }
         }
