@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Neutron;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -24,9 +25,9 @@ namespace BetterPlayerPrefs
                     $" Version : {Application.version}\n" +
                     $" Unity Version : {Application.unityVersion}\n" +
                     $" System language : {Application.systemLanguage}\n" +
-                    " TetraSwap kernel : Neutron\n" +
-                    " Kernel version : Neutron 1.4\n" +
-                    $" Kernel version code : {16}\n" +
+                    $" TetraSwap kernel : {NeutronLevelManager.KernelName}\n" +
+                    $" Kernel version : {NeutronLevelManager.KernelDisplayVersion}\n" +
+                    $" Kernel version code : {NeutronLevelManager.KernelVersion}\n" +
                     $" OS : {SystemInfo.operatingSystem}\n" +
                     $" GraphicsDeviceName : {SystemInfo.graphicsDeviceName}\n" +
                     $" Device model : {SystemInfo.deviceModel}\n" +

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using NewGarnomex;
+using Neutron;
 using BetterPlayerPrefs;
 
 namespace DevMode
@@ -16,9 +17,9 @@ namespace DevMode
                                       + "\n Version : " + Application.version
                                       + "\n Unity Version : " + Application.unityVersion
                                       + $"\n System language : {Application.systemLanguage}"
-                                      + "\n TetraSwap kernel : Neutron"
-                                      + "\n Kernel version : Neutron 1.4"
-                                      + $"\n Kernel version code : {16}"
+                                      + "\n TetraSwap kernel : " + NeutronLevelManager.KernelName
+                                      + "\n Kernel version : " + NeutronLevelManager.KernelDisplayVersion
+                                      + $"\n Kernel version code : {NeutronLevelManager.KernelVersion}"
                                       + "\n Random generators : " + GetRandomGenerators()
                                       + $"\n Skins count : {GetResourceCount("Skins", "/-")}" 
                                       + $"\n Backgrounds count : {GetResourceCount("BGs")}" 
