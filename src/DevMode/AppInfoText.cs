@@ -55,17 +55,15 @@ namespace DevMode
         private int GetResourceCount(string folder, string suffix = "")
         {
             var i = 0;
-            var j = 0;
             
             while (true)
             {
                 // Each asset is fully loaded just to test that it exists.
-                var loaded = Resources.Load($"{folder}/{j}{suffix}");
+                var loaded = Resources.Load($"{folder}/{i}{suffix}");
             
                 if (loaded == null) break;
             
                 i++;
-                j++;
             }
 
             return i;

@@ -300,8 +300,7 @@ namespace Neutron
                     var j = rand.Next(liste.Count);
                     var obj2 = liste[j];
                     liste.RemoveAt(j);
-                    Vector3 temp;
-                    (obj1.transform.position, obj2.transform.position) = ((temp = obj2.transform.position), temp = obj1.transform.position);
+                    (obj1.transform.position, obj2.transform.position) = (obj2.transform.position, obj1.transform.position);
                     if (obj1.TryGetComponent<NeutronChip>(out var jeton1) && obj2.TryGetComponent<NeutronChip>(out var jeton2))
                     {
                         jeton2.isCorrect = jeton1.colorToTrack == jeton2.colorToTrack;
@@ -801,14 +800,14 @@ namespace Neutron
             // empty cell or the board edge, and the || checks keep edge lookups from going out of
             // range.
             var returnValue = "";
-            returnValue += (x == 0 || y == 0 || _currentLevel.Maps[z][x - 1][y - 1] == 0 ? '1' : '0').ToString();
-            returnValue += (y == 0 || _currentLevel.Maps[z][x][y - 1] == 0 ? '1' : '0').ToString();
-            returnValue += (y == 0 || x == _currentLevel.Maps[z].Length - 1 || _currentLevel.Maps[z][x + 1][y - 1] == 0 ? '1' : '0').ToString();
-            returnValue += (x == _currentLevel.Maps[z].Length - 1 || _currentLevel.Maps[z][x + 1][y] == 0 ? '1' : '0').ToString();
-            returnValue += (x == _currentLevel.Maps[z].Length - 1 || y == _currentLevel.Maps[z][0].Length - 1 || _currentLevel.Maps[z][x + 1][y + 1] == 0 ? '1' : '0').ToString();
-            returnValue += (y == _currentLevel.Maps[z][0].Length - 1 || _currentLevel.Maps[z][x][y + 1] == 0 ? '1' : '0').ToString();
-            returnValue += (x == 0 || y == _currentLevel.Maps[z][0].Length - 1 || _currentLevel.Maps[z][x - 1][y + 1] == 0 ? '1' : '0').ToString();
-            returnValue += (x == 0 || _currentLevel.Maps[z][x - 1][y] == 0 ? '1' : '0').ToString();
+            returnValue += (x == 0 || y == 0 || _currentLevel.Maps[z][x - 1][y - 1] == 0 ? '1' : '0');
+            returnValue += (y == 0 || _currentLevel.Maps[z][x][y - 1] == 0 ? '1' : '0');
+            returnValue += (y == 0 || x == _currentLevel.Maps[z].Length - 1 || _currentLevel.Maps[z][x + 1][y - 1] == 0 ? '1' : '0');
+            returnValue += (x == _currentLevel.Maps[z].Length - 1 || _currentLevel.Maps[z][x + 1][y] == 0 ? '1' : '0');
+            returnValue += (x == _currentLevel.Maps[z].Length - 1 || y == _currentLevel.Maps[z][0].Length - 1 || _currentLevel.Maps[z][x + 1][y + 1] == 0 ? '1' : '0');
+            returnValue += (y == _currentLevel.Maps[z][0].Length - 1 || _currentLevel.Maps[z][x][y + 1] == 0 ? '1' : '0');
+            returnValue += (x == 0 || y == _currentLevel.Maps[z][0].Length - 1 || _currentLevel.Maps[z][x - 1][y + 1] == 0 ? '1' : '0');
+            returnValue += (x == 0 || _currentLevel.Maps[z][x - 1][y] == 0 ? '1' : '0');
             return new RaycastCaseElement() { Data = returnValue };
         }
     }

@@ -105,14 +105,7 @@ namespace Obvitor
 
             // Renames the slots to match their new positions. The one that slid out becomes the
             // hidden spare.
-            var _intLeft = _left;
-            var _intsec = _sec;
-            var _intMain = _main;
-            var _intRight = _right;
-            _left = _intsec;
-            _main = _intLeft;
-            _right = _intMain;
-            _sec = _intRight;
+            (_left, _main, _right, _sec) = (_sec, _left, _main, _right);
             
             _sec.gameObject.SetActive(false);
             _canMove = true;
@@ -150,14 +143,7 @@ namespace Obvitor
                 yield return new WaitForEndOfFrame();
             }
 
-            var _intRight = _right;
-            var _intSec = _sec;
-            var _intMain = _main;
-            var _intLeft = _left;
-            _left = _intMain;
-            _main = _intRight;
-            _right = _intSec;
-            _sec = _intLeft;
+            (_left, _main, _right, _sec) = (_main, _right, _sec, _left);
             
             _sec.gameObject.SetActive(false);
             _canMove = true;
