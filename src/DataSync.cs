@@ -191,19 +191,19 @@ public class DataSync : MonoBehaviour {
         do {
             yield return new WaitForSeconds(5);
         } while (Prefs.Get<int>("UserID") == 0);
-        var settoPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>(), true);
+        var toPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>(), true);
         while (_syncing && Prefs.Get<int>("UserID") != 0) {
             if (NeutronLevelManager.IsPlaying) {
                 yield return new WaitUntil(() => !NeutronLevelManager.IsPlaying);
             }
-            if (settoPush.Count > 0) {
+            if (toPush.Count > 0) {
                 var err = false;
-                var el = settoPush[0];
+                var el = toPush[0];
                 var scorePush = new ScoreboardPush();
                 yield return StartCoroutine(scorePush.Post(el));
                 if (scorePush.Result is {} && scorePush.Result.Value) {
-                    settoPush.RemoveAt(0);
-                    Prefs.Set("cache_toPushToScoreboard", settoPush, true);
+                    toPush.RemoveAt(0);
+                    Prefs.Set("cache_toPushToScoreboard", toPush, true);
                 } else {
                     err = true;
                 }
@@ -211,7 +211,7 @@ public class DataSync : MonoBehaviour {
                     yield return new WaitForSeconds(5);
                 }
             } else {
-                settoPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>(), true);
+                toPush = Prefs.Get("cache_toPushToScoreboard", new List<ScoreBoardElement>(), true);
                 yield return new WaitForSeconds(5);
             }
         }
@@ -263,9 +263,9 @@ public class DataSync : MonoBehaviour {
             }
             if (lastSync != DateTime.Today) {
                 if (Prefs.Get("cache_LastPremiumLevels", DateTime.Today.AddDays(-1)) != DateTime.Today && Prefs.Get<bool>("Premium")) {
-                    var dailyLevel = new PremiumLevels();
-                    yield return StartCoroutine(dailyLevel.Get());
-                    var results = dailyLevel.Result.ToArray();
+                    var premiumLevels = new PremiumLevels();
+                    yield return StartCoroutine(premiumLevels.Get());
+                    var results = premiumLevels.Result.ToArray();
                     for (var i = 0; i < results.Length; i++) {
                         results[i].DisplayName = results[i].Name.Replace("Daily", "").Replace(" ", "");
                     }

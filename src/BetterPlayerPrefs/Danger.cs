@@ -13,10 +13,10 @@ namespace BetterPlayerPrefs
     {
         private void Start()
         {
-            StartCoroutine(Bourek());
+            StartCoroutine(ReportCorruption());
         }
 
-        private IEnumerator Bourek()
+        private IEnumerator ReportCorruption()
         {
             var data = "";
             data += "\n" +

@@ -43,14 +43,14 @@ namespace DranoNex
             foreach (var t in table.Split(lineSeparator))
             {
                 if (t == "") continue;
-                var temp = t.Split(rowSeparator);
-                if (temp.Length != 2)
+                var pair = t.Split(rowSeparator);
+                if (pair.Length != 2)
                 {
                     throw new InvalidDataException("Line contains an illegal number of rows.");
                 }
 
-                _sentences.Add(new Tuple<string, string>(temp[0].Replace("\\n", "\n"), 
-                    temp[1].Replace("\\n", "\n")));
+                _sentences.Add(new Tuple<string, string>(pair[0].Replace("\\n", "\n"), 
+                    pair[1].Replace("\\n", "\n")));
             }
 
             // Longest sources first, so a long phrase is replaced before any shorter phrase inside

@@ -171,24 +171,24 @@ namespace Neutron
 
         public void DetectVictory()
         {
-            var greys = GameObject.FindGameObjectsWithTag("Case");
+            var squares = GameObject.FindGameObjectsWithTag("Case");
             isCorrect = false;
-            foreach (var grey in greys)
+            foreach (var square in squares)
             {
                 // The target square sits one unit behind the chip in z. The chip is correct only
                 // if that square's RGB hex, with a leading '#', matches colorToTrack.
-                if (!grey.transform.position.Equals(new Vector3(transform.position.x, transform.position.y, transform.position.z + 1)))
+                if (!square.transform.position.Equals(new Vector3(transform.position.x, transform.position.y, transform.position.z + 1)))
                 {
                     continue;
                 }
 
-                isCorrect = "#" + ColorUtility.ToHtmlStringRGB(grey.GetComponent<SpriteRenderer>().color) == colorToTrack;
+                isCorrect = "#" + ColorUtility.ToHtmlStringRGB(square.GetComponent<SpriteRenderer>().color) == colorToTrack;
                 break;
             }
         }
 
         private bool _lastMove;
-        private bool CanMove(bool b = true)
+        private bool CanMove(bool useCache = true)
         {
             // While MovesWithStars is positive, any chip may move, whatever its distance from the
             // gap.
@@ -196,7 +196,7 @@ namespace Neutron
             {
                 return true;
             }
-            if (b)
+            if (useCache)
             {
                 // The result of the full check is cached per value of Moves, so it is recomputed
                 // only after a move has been counted, not on every frame.

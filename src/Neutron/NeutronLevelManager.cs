@@ -611,26 +611,26 @@ namespace Neutron
 
         private IEnumerator TranslateToGray()
         {
-            Vector3 step2;
+            Vector3 step;
             // The glide moves only along the axis the framing does not fix. Layer changes, along
             // z, are always followed.
             if (_currentLevel.Name != null && 2 * _currentLevel.Maps[0][0].Length >= 3 * _currentLevel.Maps[0].Length && _currentLevel.Maps[0].Length <= 10)
             {
-                step2 = new Vector3(0f, _newGray.transform.position.y - _oldGray.transform.position.y,
+                step = new Vector3(0f, _newGray.transform.position.y - _oldGray.transform.position.y,
                     _newGray.transform.position.z - _oldGray.transform.position.z) / 10f;
             }
             else if(_currentLevel.Name != null && 2 * _currentLevel.Maps[0].Length >= 3 * _currentLevel.Maps[0][0].Length &&
                     _currentLevel.Maps[0][0].Length <= 10)
             {
-                step2 = new Vector3(_newGray.transform.position.x - _oldGray.transform.position.x, 0f,
+                step = new Vector3(_newGray.transform.position.x - _oldGray.transform.position.x, 0f,
                     _newGray.transform.position.z - _oldGray.transform.position.z) / 10f;
             }
             else
-                step2 = (_newGray.transform.position - _oldGray.transform.position) / 10f;
+                step = (_newGray.transform.position - _oldGray.transform.position) / 10f;
 
             for (var i = 0; i < 10; i++)
             {
-                cam.transform.Translate(step2);
+                cam.transform.Translate(step);
                 yield return new WaitForEndOfFrame();
             }
 
@@ -774,14 +774,14 @@ namespace Neutron
         {
             if (caseElement == null)
                 return;
-            var d = RaycastCase(x, y, z);
+            var code = RaycastCase(x, y, z);
             // The first RaycastCases entry whose code matches picks the cell sprite and rotation.
             // With no match the prefab sprite stays.
-            foreach (var (item1, item2, item3, item4, item5) in RaycastCases.Elements)
+            foreach (var (pattern, plateau, rotationX, rotationY, rotationZ) in RaycastCases.Elements)
             {
-                if (d != item1)
+                if (code != pattern)
                     continue;
-                SkinModify(caseElement, item2, item3, item4, item5);
+                SkinModify(caseElement, plateau, rotationX, rotationY, rotationZ);
                 break;
             }
         }

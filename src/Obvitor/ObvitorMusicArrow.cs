@@ -19,7 +19,7 @@ namespace Obvitor
         {
             get => _currentID;
             // Wraps upward only. C# % keeps the sign, so decrementing from 0 stores -1, and later
-            // negative values are folded by ToSkinID instead.
+            // negative values are folded by ToMusicID instead.
             set => _currentID = value % TextureCache.Current.musics.Length;
         }
         /// <summary>
@@ -51,9 +51,9 @@ namespace Obvitor
             _sec = sec;
             // The slots open around the saved choice.
             _currentID = Prefs.Get<int>("ActualMusic");
-            _main.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID), this);
-            _left.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID - 1), this);
-            _right.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID + 1), this);
+            _main.GetComponent<ObvitorMusicElement>().Reload(ToMusicID(_currentID), this);
+            _left.GetComponent<ObvitorMusicElement>().Reload(ToMusicID(_currentID - 1), this);
+            _right.GetComponent<ObvitorMusicElement>().Reload(ToMusicID(_currentID + 1), this);
 
             GetComponent<Button>().onClick.AddListener(
                 () =>
@@ -89,7 +89,7 @@ namespace Obvitor
             _sec.gameObject.SetActive(true);
             // The hidden slot is loaded with the id one further left of the new centre before it
             // slides in.
-            _sec.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID - 1), this);
+            _sec.GetComponent<ObvitorMusicElement>().Reload(ToMusicID(_currentID - 1), this);
             var secRect = _sec.GetComponent<RectTransform>();
             // Starts small and off to the left, then ends near the old left slot's position after
             // 20 steps of (5, -2.25), a total move of (100, -45).
@@ -133,7 +133,7 @@ namespace Obvitor
             var rightRect = _right.GetComponent<RectTransform>();
             var mainRect = _main.GetComponent<RectTransform>();
             _sec.gameObject.SetActive(true);
-            _sec.GetComponent<ObvitorMusicElement>().Reload(ToSkinID(_currentID + 1), this);
+            _sec.GetComponent<ObvitorMusicElement>().Reload(ToMusicID(_currentID + 1), this);
             var secRect = _sec.GetComponent<RectTransform>();
             secRect.anchoredPosition = new Vector2(260, -150);
             _sec.transform.localScale = new Vector3(0.2f,0.2f, 0.2f);
@@ -162,7 +162,7 @@ namespace Obvitor
         /// Maps any id, including negatives, into [0, Length). Example with Length 5: -1 + 100 =
         /// 99, and 99 % 5 = 4. Ids below -20*Length would still come out negative.
         /// </summary>
-        private int ToSkinID(int n)
+        private int ToMusicID(int n)
         {
             return n >= 0 ? n % TextureCache.Current.musics.Length : 
                 (n + TextureCache.Current.musics.Length * 20) % TextureCache.Current.musics.Length;
